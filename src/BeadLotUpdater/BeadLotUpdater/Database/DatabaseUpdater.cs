@@ -24,7 +24,7 @@ namespace BeadLotUpdater.Database
         public bool IsSupportedDatabaseVersion()
         {
             var dbVersion = GetCurrentApplicationVersion();
-            return dbVersion.CompareTo(FcBeadUpdaterConstants.MinimalRequiredVersion) >= 0;
+            return dbVersion != null && dbVersion.CompareTo(FcBeadUpdaterConstants.MinimalRequiredVersion) >= 0;
         }
 
         /// <summary>
