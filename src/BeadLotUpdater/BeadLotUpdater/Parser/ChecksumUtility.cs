@@ -30,9 +30,9 @@ namespace BeadLotUpdater.Parser
         public static string GetChecksum(Stream stream)
         {
             stream.Seek(0, SeekOrigin.Begin);
-            var u = ToByteArray(stream);
-            var x = new MD5CryptoServiceProvider();
-            return BitConverter.ToString(x.ComputeHash(u)).Replace(Hyphen, string.Empty);
+            var bytes = ToByteArray(stream);
+            var md5 = new MD5CryptoServiceProvider();
+            return BitConverter.ToString(md5.ComputeHash(bytes)).Replace(Hyphen, string.Empty);
         }
 
         /// <summary>
@@ -74,9 +74,9 @@ namespace BeadLotUpdater.Parser
                 if (line.Contains(CheckSum))
                 {
                     strm.Seek(0, SeekOrigin.Begin);
-                    var a = GetChecksum(strm);
+                    var checksum = GetChecksum(strm);
                     line = line.Replace(CheckSum, string.Empty).Replace(Comma, string.Empty);
-                    if (a.Equals(line))
+                    if (checksum.Equals(line))
                     {
                         return true;
                     }
