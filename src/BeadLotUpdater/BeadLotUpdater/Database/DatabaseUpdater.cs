@@ -171,14 +171,14 @@ namespace BeadLotUpdater.Database
                             while (dataReader.Read())
                             {
                                 var sfs = JsonSerialize.FromJson<List<SpilloverFactorEntry>>(dataReader["Factors"].ToString());
-                                var fcBeadLot = new SpilloverFactor
+                                var spilloverFactor = new SpilloverFactor
                                 {
                                     Name = dataReader["Name"].ToString(),
                                     LotId = dataReader["LotID"].ToString(),
                                     Factors = sfs
                                 };
 
-                                spilloverFactors.Add(fcBeadLot);
+                                spilloverFactors.Add(spilloverFactor);
                             }
                         }
                     }
@@ -262,7 +262,7 @@ namespace BeadLotUpdater.Database
         /// <summary>
         /// Returns the current version, as recorded within the application database.
         /// Returns null if the database does not exist.
-        /// Returns FCBeadUpdaterConstants.InitialReleaseVersion if the database exists, but doesn't store version info (no ApplicationInfo table)
+        /// Returns FcBeadUpdaterConstants.InitialReleaseVersion if the database exists, but doesn't store version info (no ApplicationInfo table)
         ///
         /// This method may throw an exception if there are general database reading errors.
         /// </summary>
