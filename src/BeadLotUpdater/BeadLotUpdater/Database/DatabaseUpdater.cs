@@ -271,7 +271,7 @@ namespace BeadLotUpdater.Database
         {
             if (!ApplicationDatabaseExists())
             {
-                return (null);
+                return null;
             }
             using (var connection = new SqlConnection(ConnectionString))
             {
@@ -298,7 +298,7 @@ namespace BeadLotUpdater.Database
                 catch (SqlException e)
                 {
                     version = FcBeadUpdaterConstants.InitialReleaseVersion;
-                    _log.Warn(e, "ApplicationInfo table does not exist"); ;
+                    _log.Warn(e, "ApplicationInfo table does not exist");
                 }
                 catch (Exception e)
                 {

@@ -297,7 +297,7 @@ namespace BeadLotUpdater.Parser
                 if (lineCounter.Equals(IndBeadLotFileVersion))
                 {
                     if (
-                        readString != null && readString.Substring(0, (Version).Length)
+                        readString != null && readString.Substring(0, Version.Length)
                             .Equals(Version))
                     {
                         if (!ChecksumUtility.TestChecksum(fcbKitStreamToBeImported))
